@@ -24,12 +24,12 @@ namespace Update
 
             string text = File.ReadAllText(jsonPath, Encoding.UTF8);
             JObject jObject = (JObject)JsonConvert.DeserializeObject(text);
-            JToken jToken = jObject["TiKu"];
-            string zipPath = updatePath + jToken["zipFile"];
+            JToken tiKu = jObject["TiKu"];
+            string zipPath = updatePath + tiKu["zipFile"];
 
             // Only the string "0" triggers an update; "1" or any other value leaves files alone,
             // and a missing "updated" key throws.
-            if (File.Exists(zipPath) && jToken["updated"].ToString() == "0")
+            if (File.Exists(zipPath) && tiKu["updated"].ToString() == "0")
             {
                 using (ZipFile zipFile = new ZipFile(zipPath))
                 {
@@ -49,7 +49,7 @@ namespace Update
                     zipFile.Dispose();
 
                     // Marks the update as applied before the archive is deleted.
-                    jToken["updated"] = 1;
+                    tiKu["updated"] = 1;
                     text = JsonConvert.SerializeObject(jObject);
                     File.WriteAllText(jsonPath, text, Encoding.UTF8);
 
